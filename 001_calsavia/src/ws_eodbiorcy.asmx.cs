@@ -399,7 +399,7 @@ namespace calsavia
 
         }
 
-        [WebMethod]
+        [WebMethod(MessageName = "mk_Dodaj_zwr_dni")]
         public string mk_Dodaj_zwr(string user, string g, string idurzadzenia, string Tablica, string kon_naz_skrot, string Magazyn, string GrupaProd
             , string BrakiNadwyzki, string dnizwr, string kier_skrot)
         {

@@ -2149,11 +2149,11 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
 
                     if (pozwolnapowlasciwe.Equals("1"))
                     {
-                        SQLText = SQLText + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + gp + " or pp.rodzaj='T'))=1";
+                        SQLText = SQLText + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + zms.SYS_GrProdID(user, g, idurzadzenia, gp) + " or pp.rodzaj='T'))=1";
                     }
                     else
                     {
-                        SQLText = SQLText + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + gp + " ))=1";
+                        SQLText = SQLText + " and (select top 1 1 from Produkty as pp where pp.prod_id=p.prod_id and (pp.id_grprod=" + zms.SYS_GrProdID(user, g, idurzadzenia, gp) + " ))=1";
                     }
 
 
