@@ -49,8 +49,8 @@ public sealed class Site : IDisposable
     public string Post(string service, string method, params string[] fields)
     {
         var form = new FormUrlEncodedContent(fields.Chunk(2).Select(f => new KeyValuePair<string, string>(f[0], f[1])));
-        var answer = http.PostAsync($"http://127.0.0.1:{Port}/{service}.asmx/{method}", form).Result;
-        var text = answer.Content.ReadAsStringAsync().Result;
+        var answer = http.PostAsync($"http://127.0.0.1:{Port}/{service}.asmx/{method}", form).GetAwaiter().GetResult();
+        var text = answer.Content.ReadAsStringAsync().GetAwaiter().GetResult();
         if (!answer.IsSuccessStatusCode) throw new InvalidOperationException($"{method}: {(int)answer.StatusCode} {text}");
         return XDocument.Parse(text).Root!.Value;
     }
