@@ -20,7 +20,7 @@ public sealed class Bridge : IDisposable
         process.BeginOutputReadLine();
         for (int i = 0; i < 100; i++)
         {
-            try { using var probe = new TcpClient("127.0.0.1", 60001); return; }
+            try { new Client(new TcpClient("127.0.0.1", 60001)).Dispose(); return; }
             catch (SocketException) { Thread.Sleep(100); }
         }
     }
