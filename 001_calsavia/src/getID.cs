@@ -18,7 +18,8 @@ namespace calsavia
             return pb1.Ustawienie("typnum").ToUpper();
         }
 
-        private static string Tabela(string Tablica)
+        /// <summary>Nazwa tabeli dokumentów w nawiasach kwadratowych.</summary>
+        internal static string Tabela(string Tablica)
         {
             return "[" + (Tablica ?? "").Replace("]", "]]") + "]";
         }

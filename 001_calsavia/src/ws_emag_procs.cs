@@ -13,11 +13,6 @@ namespace calsavia
         Proste zmr = new Proste();
         getID zmi = new getID();
 
-        private static string Tabela(string Tablica)
-        {
-            return "[" + (Tablica ?? "").Replace("]", "]]") + "]";
-        }
-
         /// <summary>
         /// Id dokumentu w tabeli Tablica dla kontrahenta, dnia, kursu, trasy i zamówienia: istniejący albo nowy,
         /// numerowany przez getID. Tekst z "błąd", gdy się nie uda.
@@ -36,7 +31,7 @@ namespace calsavia
                     "select top 1 ID_KierTr from S_trasyzam where NAZWA_TRASY=@trasa",
                     new[] { "ID_KierTr" }, new SqlParameter("@trasa", trasa ?? ""))[0];
                 if (id_trasy.Equals("")) { id_trasy = "0"; }
-                string tabela = Tabela(Tablica);
+                string tabela = getID.Tabela(Tablica);
                 string warunek = " where konh_id=@konh_id and zmiany_nr=@kurs and id_trasy=@id_trasy and zam_id=@zam_id and "
                     + zmr.Dat(user, g, idurzadzenia, dzien, "ddout_data_wyst", dzien);
                 string[] idDok = { "ddout_id" };
@@ -107,7 +102,7 @@ namespace calsavia
                 string prod_id = pb1.SQL_Select(user, g, idurzadzenia, "select top 1 prod_id from Produkty where " + kolumna + "=@produkt and " + kolumna + "<>''",
                     new[] { "prod_id" }, new SqlParameter("@produkt", produkt ?? ""))[0];
                 if (prod_id.Equals("")) { return "Dodaj_Pozycje:błąd: nieznany produkt " + produkt; }
-                string zawart = Tabela((Tablica ?? "") + "_zawart");
+                string zawart = getID.Tabela((Tablica ?? "") + "_zawart");
                 pb1.WykonajIIN(user, g, idurzadzenia, "insert into " + zawart + "(ddout_id,id_poz,prod_id,ilosc_zwazona,ilosc_zwazonaszt)"
                     + " values(@dok,isnull((select max(id_poz) from " + zawart + " where ddout_id=@dok),0)+1,@prod_id,@ilosc,@sztuk)",
                     new SqlParameter("@dok", dok), new SqlParameter("@prod_id", zmr.varlong(prod_id)),
