@@ -9,6 +9,7 @@ namespace calsavia
     public class ws_sys_procs
     {
         Polaczenie_Baza pb1 = new Polaczenie_Baza("mainsub", "SQL_Authentication", "ewydawka");
+        Proste zmr = new Proste();
 
         /// <summary>Wartość ustawienia programu, "" gdy nieustawione.</summary>
         public string SYS_Setup_Progr_READ_bezzm(string user, string g, string idurzadzenia, string klucz)
@@ -30,7 +31,7 @@ namespace calsavia
         {
             return pb1.SQL_Select(user, g, idurzadzenia,
                 "select top 1 Grupa_w_Zam from S_Grupy_Produkcyjne where id_grprod=@id",
-                new[] { "Grupa_w_Zam" }, new SqlParameter("@id", new Proste().varlong(id_grprod)))[0];
+                new[] { "Grupa_w_Zam" }, new SqlParameter("@id", zmr.varlong(id_grprod)))[0];
         }
 
         /// <summary>Liczbowe id loginu, "0" gdy brak.</summary>
@@ -65,7 +66,7 @@ namespace calsavia
             try
             {
                 return pb1.SQL_Select(user, g, idurzadzenia, "select top 1 Rodzaj from s_wagi where IDwagi=@id",
-                    new[] { "Rodzaj" }, new SqlParameter("@id", new Proste().varlong(idurzadzenia)))[0];
+                    new[] { "Rodzaj" }, new SqlParameter("@id", zmr.varlong(idurzadzenia)))[0];
             }
             catch (Exception o)
             {
@@ -86,7 +87,7 @@ namespace calsavia
                     new[] { "haslo", "prawo" }, new SqlParameter("@login", user ?? ""));
                 if (login[1].Equals("")) { return "Nieznany użytkownik"; }
                 if (!login[0].Equals(Password ?? "")) { return "Błędne hasło"; }
-                if (new Proste().varlong(login[1]) == 0) { return "Brak prawa do aplikacji"; }
+                if (zmr.varlong(login[1]) == 0) { return "Brak prawa do aplikacji"; }
                 if (string.IsNullOrEmpty(g)) { return "Brak tokenu sesji"; }
                 pb1.WykonajIIN(user, g, stanowisko,
                     "insert into SYS_Sesje(login,token,stanowisko,aplikacja,aktywna,data_start) values(@login,@token,@stanowisko,@aplikacja,1,getdate())",
