@@ -25,9 +25,10 @@ public sealed class Bridge : IDisposable
         }
     }
 
-    /// <summary>Sets the loads of platforms 1 and 2 (indices 0 and 1) and the inputs' bitmask.</summary>
-    public void Scale(double load0, double load1, int inputs) =>
-        File.WriteAllText(Path.Combine(Dir, "scale.txt"), FormattableString.Invariant($"load0={load0}\nload1={load1}\ninputs={inputs}\n"));
+    /// <summary>Sets the loads of platforms 1 and 2 (indices 0 and 1), the inputs' bitmask, and whether the indicator answers.</summary>
+    public void Scale(double load0, double load1, int inputs, bool offline = false) =>
+        File.WriteAllText(Path.Combine(Dir, "scale.txt"),
+            FormattableString.Invariant($"load0={load0}\nload1={load1}\ninputs={inputs}\noffline={(offline ? 1 : 0)}\n"));
 
     public Client Connect()
     {
@@ -89,6 +90,12 @@ public class Pue515Tests(Bridge bridge)
         bridge.Scale(3.5, 1.25, 0);
         Assert.Equal("S1.000OK", c.Send('S'));
         Assert.Equal("W0.000OK", c.Send('N'));
+        // An indicator that does not answer gives no weight, and the bridge goes on.
+        bridge.Scale(3.5, 1.25, 0, offline: true);
+        Assert.Equal("SOK", c.Send('S'));
+        Assert.Equal("WOK", c.Send('N'));
+        bridge.Scale(3.5, 1.25, 0);
+        Assert.Equal("S1.000OK", c.Send('S'));
     }
 
     [Fact]
@@ -153,5 +160,19 @@ public class Pue515Tests(Bridge bridge)
         Thread.Sleep(300);
         bridge.Scale(2.25, 0, 0);
         Assert.Throws<IOException>(() => c.Read(500));
+    }
+
+    [Fact]
+    public void APressAsTheClientBreaksOffLetsItGo()
+    {
+        bridge.Scale(1, 0, 0);
+        var broken = new TcpClient("127.0.0.1", 60001);
+        Thread.Sleep(300);
+        bridge.Scale(1, 0, 1);
+        broken.Client.Close(0); // a reset, not an orderly close
+        Thread.Sleep(300);
+        bridge.Scale(1, 0, 0);
+        using var c = bridge.Connect();
+        Assert.Equal("1OK", c.Send('1'));
     }
 }

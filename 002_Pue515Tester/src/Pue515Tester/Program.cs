@@ -23,8 +23,9 @@ namespace Pue515Tester
             int condition2 = 0;
             Waga waga = new Waga("127.0.0.1");
             // This writer is replaced by a network-stream writer on every pass of the inner loop,
-            // so replies never go to this file.
+            // so replies never go to this file, which is closed at once.
             BinaryWriter s = new BinaryWriter(File.Open("fileName.bin", FileMode.Create));
+            s.Close();
         // Every disconnect jumps back here and builds a fresh listener on the same port, so only
         // one client is served at a time.
         Begin: while (true)
@@ -199,7 +200,9 @@ namespace Pue515Tester
                                     staw = waga.waganetto(platformNumber).ToString();
                                     // A button-triggered reading sends the same "S…OK" frame as
                                     // the S command, so the client cannot tell the two apart.
-                                    s.Write("S" + staw + "OK");
+                                    // A client that has broken off is let go, as at a disconnect in the read above.
+                                    try { s.Write("S" + staw + "OK"); }
+                                    catch (IOException) { client.Close(); server.Stop(); Console.WriteLine("Zakończono połączenie"); goto Begin; }
                                     Console.WriteLine("Wysłano stan wagi." + "{0}", staw.ToString());
                                     condition1 = 1;
                                 }
@@ -211,7 +214,8 @@ namespace Pue515Tester
                                 {
                                     Console.WriteLine("Tarowanie");
                                     waga.taruj(platformNumber);
-                                    s.Write("TOK");
+                                    try { s.Write("TOK"); }
+                                    catch (IOException) { client.Close(); server.Stop(); Console.WriteLine("Zakończono połączenie"); goto Begin; }
                                     Console.WriteLine("Dokonano tarowania.");
                                     condition2 = 1;
                                 }

@@ -25,6 +25,8 @@ namespace Pue515Tester
 
             IntPtr ptrMeas;
             ptrMeas = client.get_measurement_st(ref mConfSt, nrplatformy);
+            // A native failure returns a zero pointer: there is no reading, so the weight is empty.
+            if (ptrMeas == IntPtr.Zero) { return ""; }
 
 
             // The strings must be copied out before free_measurement_st, because the native memory
@@ -40,9 +42,9 @@ namespace Pue515Tester
         public string waganetto(int nrplatformy)
         {
             IntPtr ptrMeas;
-            // A native failure returns a zero pointer, and PtrToStructure is called on it without
-            // a check.
+            // A native failure returns a zero pointer: there is no reading, so the weight is empty.
             ptrMeas = client.get_measurement_st(ref mConfSt, nrplatformy);
+            if (ptrMeas == IntPtr.Zero) { return ""; }
 
 
             measurement_st meas = (measurement_st)System.Runtime.InteropServices.Marshal.PtrToStructure(ptrMeas, typeof(measurement_st));

@@ -8,7 +8,9 @@
  *     load0=1.250
  *     load1=0
  *     inputs=1
- * (missing lines or file: load 0, no input pressed). Zero and tare are kept per platform in this
+ *     offline=1
+ * (missing lines or file: load 0, no input pressed, online). While offline=1 the indicator does not
+ * answer: get_measurement_st returns a zero pointer and the other calls an error code. Zero and tare are kept per platform in this
  * process: brutto = load - zero, netto = brutto - tare; zeroing sets the zero to the current load
  * and clears the tare. Weights are text with three decimals, unit kg.
  */
@@ -25,6 +27,7 @@ typedef struct { int InputsState; int InputsOrState; int InputsAndState; int Out
 
 static double zero_point[PLATFORMS];
 static double tare_value[PLATFORMS];
+static int offline; /* set by read_scale */
 
 /* Reads the indicator's state file; loads[] gets each platform's load, *inputs the bitmask. */
 static void read_scale(double loads[PLATFORMS], int *inputs)
@@ -34,12 +37,14 @@ static void read_scale(double loads[PLATFORMS], int *inputs)
     FILE *f = path ? fopen(path, "r") : NULL;
     for (int i = 0; i < PLATFORMS; i++) loads[i] = 0;
     *inputs = 0;
+    offline = 0;
     if (!f) return;
     while (fgets(line, sizeof line, f)) {
         int n;
         double v;
         if (sscanf(line, " load%d = %lf", &n, &v) == 2 && n >= 0 && n < PLATFORMS) loads[n] = v;
         else if (sscanf(line, " inputs = %d", &n) == 1) *inputs = n;
+        else if (sscanf(line, " offline = %d", &n) == 1) offline = n;
     }
     fclose(f);
 }
@@ -74,6 +79,7 @@ measurement_st *get_measurement_st(com_conf_st *config, int platform)
     (void)config;
     if (platform < 0 || platform >= PLATFORMS) return NULL;
     double brutto = brutto_of(platform);
+    if (offline) return NULL;
     measurement_st *m = calloc(1, sizeof *m);
     m->Brutto = weight_text(brutto);
     m->Netto = weight_text(brutto - tare_value[platform]);
@@ -97,7 +103,9 @@ int tarring(com_conf_st *config, int platform)
 {
     (void)config;
     if (platform < 0 || platform >= PLATFORMS) return -1;
-    tare_value[platform] = brutto_of(platform);
+    double brutto = brutto_of(platform);
+    if (offline) return -1;
+    tare_value[platform] = brutto;
     return 0;
 }
 
@@ -105,7 +113,9 @@ int zeroing(com_conf_st *config, int platform)
 {
     (void)config;
     if (platform < 0 || platform >= PLATFORMS) return -1;
-    zero_point[platform] += brutto_of(platform);
+    double brutto = brutto_of(platform);
+    if (offline) return -1;
+    zero_point[platform] += brutto;
     tare_value[platform] = 0;
     return 0;
 }
@@ -116,6 +126,7 @@ int get_inputs_outputs(com_conf_st *config, IOStates *inputs)
     int mask;
     (void)config;
     read_scale(loads, &mask);
+    if (offline) return -1;
     inputs->InputsState = mask;
     inputs->InputsOrState = mask;
     inputs->InputsAndState = mask;
