@@ -58,6 +58,8 @@ public class DokumentyTests(Site site)
         Assert.Equal("ok", site.W("zam_Dodaj_Pozycje_naz_skrot2", "konh_naz_skrot", "SKLEP1", "prod_naz_skrot", "CHLEB", "Ilosc", "2.5",
             "dzienYYYYMMDD", site.Day, "dokum", "", "IloscSzt", "2", "Zwrotid", id));
         Assert.Equal(2.5, Convert.ToDouble(site.Sql($"select ilosc_zwazona from dok_dd_zawart where ddout_id={id}")));
+        Assert.Contains("błąd", site.W("zam_Dodaj_Pozycje_naz_skrot2", "konh_naz_skrot", "SKLEP1", "prod_naz_skrot", "BRAK", "Ilosc", "1",
+            "dzienYYYYMMDD", site.Day, "dokum", "", "IloscSzt", "1", "Zwrotid", id));
     }
 
     [Fact]
@@ -79,6 +81,8 @@ public class DokumentyTests(Site site)
         Assert.Equal("ok", site.W("Dodaj_Pozycje_naz_skrot", "konh_naz_skrot", "SKLEP1", "prod_naz_skrot", "CHLEB", "Ilosc", "1", "kurs", "7",
             "trasa", "Trasa A", "dzienYYYYMMDD", site.Day, "IloscSzt", "1", "drukowano", "true"));
         Assert.Equal(1L, site.Sql("select drukowano from dok_dd where zmiany_nr='7'"));
+        Assert.Contains("błąd", site.W("Dodaj_Pozycje_naz_skrot", "konh_naz_skrot", "SKLEP1", "prod_naz_skrot", "BRAK", "Ilosc", "1", "kurs", "7",
+            "trasa", "Trasa A", "dzienYYYYMMDD", site.Day, "IloscSzt", "1", "drukowano", "true"));
         Assert.Equal("Błąd", site.Post("ws_wydawka", "Dodaj_Pozycje_naz_skrot", Site.Session("t-none", "konh_naz_skrot", "SKLEP1",
             "prod_naz_skrot", "CHLEB", "Ilosc", "1", "kurs", "7", "trasa", "Trasa A", "dzienYYYYMMDD", site.Day, "IloscSzt", "1", "drukowano", "true")));
     }
@@ -132,6 +136,18 @@ public class DokumentyTests(Site site)
         Assert.True(int.Parse(id) > 0);
         Assert.Equal(id, site.E("mk_Dodaj_inw", args));
         Assert.StartsWith("INW/", (string)site.Sql($"select DDOUT_NUMER from dok_inw where ddout_id={id}")!);
+        string[] bread = { "Tablica", "dok_inw", "kon_naz_skrot", "SKLEP1", "Magazyn", "główny", "Sklep", "", "GrupaProd", "Pieczywo" };
+        string breadId = site.E("mk_Dodaj_inw", bread);
+        Assert.NotEqual(id, breadId);
+        Assert.Equal(breadId, site.E("mk_Dodaj_inw", bread));
+        // Another client's document added right after this one's: the answer is still this one's.
+        site.Sql("create trigger drugi after insert on dok_inw when new.id_sklepu=2 begin insert into dok_inw(ddout_data_wyst,id_sklepu) values(new.ddout_data_wyst,1); end");
+        try
+        {
+            string other = site.E("mk_Dodaj_inw", "Tablica", "dok_inw", "kon_naz_skrot", "SKLEP2", "Magazyn", "główny", "Sklep", "", "GrupaProd", "");
+            Assert.Equal(2L, site.Sql($"select id_sklepu from dok_inw where ddout_id={other}"));
+        }
+        finally { site.Sql("drop trigger drugi"); }
     }
 
     [Fact]
@@ -152,6 +168,10 @@ public class DokumentyTests(Site site)
         string id = site.E("mk_Dodaj_zwr", args);
         Assert.Equal(id, site.E("mk_Dodaj_zwr", args));
         Assert.Equal(DateTime.Today.ToString("yyyy-MM-dd"), site.Sql($"select substr(DDOUT_DATA_WYST,1,10) from dok_zwr where ddout_id={id}"));
+        string[] shortfall = { "Tablica", "dok_zwr", "kon_naz_skrot", "SKLEP1", "Magazyn", "główny", "Sklep", "", "GrupaProd", "Ciasta", "BrakiNadwyzki", "1" };
+        string shortfallId = site.E("mk_Dodaj_zwr", shortfall);
+        Assert.NotEqual(id, shortfallId);
+        Assert.Equal(shortfallId, site.E("mk_Dodaj_zwr", shortfall));
         Assert.Equal("Błąd", site.Post("ws_eodbiorcy", "mk_Dodaj_zwr", Site.Session("t-none", args)));
     }
 }

@@ -68,6 +68,18 @@ public class WydawkaTests(Site site)
     }
 
     [Fact]
+    public void CoursesDaysAndRoutesFollowTheDevicesAssortmentGroup()
+    {
+        site.Sql("insert or ignore into s_wagi(IDwagi,Rodzaj,Grupaaso,RodzajAso,GrupaProd) values(3,'Waga','Chleby','','')");
+        site.Sql("update Produkty set grupa6='Chleby' where prod_naz_skrot in ('CHLEB','BULKA')");
+        string Device3(string method, params string[] args) =>
+            site.Post("ws_wydawka", method, new[] { "user", "jan", "g", "t-main", "idurzadzenia", "3" }.Concat(args).ToArray());
+        Assert.Equal("1#", Device3("Wypisz_Kursy", "dzienYYYYMMDD", site.Day, "tryb", ""));
+        Assert.Contains(site.Day, Device3("Wypisz_Dzien", "tryb", "").Split('#'));
+        Assert.Equal("Bez Trasy", Device3("Wypisz_trasy_nazwa", "kurs", "2", "dzienYYYYMMDD", site.Day, "tryb", ""));
+    }
+
+    [Fact]
     public void ListsActiveRoutesOfACourse()
     {
         Assert.Equal("Trasa B#Bez Trasy", site.W("Wypisz_trasy_nazwa", "kurs", "2", "dzienYYYYMMDD", site.Day, "tryb", ""));
@@ -97,13 +109,21 @@ public class WydawkaTests(Site site)
         Assert.Equal("SKLEP2#2#rw#0", site.W("Wypisz_zam_Kontrahenci_dla_kier", "kurs", "2", "kier_skrot", "Trasa B", "tryb", "", "dzienYYYYMMDD", site.Day));
 
     [Fact]
-    public void DetailsOfAProduct() =>
-        Assert.Equal("SKLEP2#K002#4.0#4.0#rw#0#####0",
-            site.W("Wypisz_Produkty_szczegoly", "kurs", "2", "kier_skrot", "Trasa B", "prod_skrot", "SERNIK", "tryb", "całość", "dzienYYYYMMDD", site.Day, "tryb2", ""));
+    public void DetailsOfAProduct()
+    {
+        string[] args = { "kurs", "2", "kier_skrot", "Trasa B", "prod_skrot", "SERNIK", "tryb", "całość", "dzienYYYYMMDD", site.Day, "tryb2", "" };
+        Assert.Equal("SKLEP2#K002#4.0#4.0#rw#0#####0", site.W("Wypisz_Produkty_szczegoly", args));
+        Assert.Equal("Błąd", site.Post("ws_wydawka", "Wypisz_Produkty_szczegoly", Site.Session("t-none", args)));
+    }
 
     [Fact]
-    public void DetailsOfAContractor() =>
-        Assert.Equal("SERNIK#Sernik#4.0#4.0#0##5900000000031#0#####0",
-            site.W("Wypisz_Zam_Kontrahenci_szczegoly", "kurs", "2", "kier_skrot", "Trasa B", "konh_skrot", "SKLEP2", "tryb", "całość",
-                "dzienYYYYMMDD", site.Day, "zamid", "", "tryb2", "", "Grupaprod", ""));
+    public void DetailsOfAContractor()
+    {
+        string[] Args(string zamid) => new[] { "kurs", "2", "kier_skrot", "Trasa B", "konh_skrot", "SKLEP2", "tryb", "całość",
+            "dzienYYYYMMDD", site.Day, "zamid", zamid, "tryb2", "", "Grupaprod", "" };
+        Assert.Equal("SERNIK#Sernik#4.0#4.0#0##5900000000031#0#####0", site.W("Wypisz_Zam_Kontrahenci_szczegoly", Args("")));
+        Assert.Equal("SERNIK#Sernik#4.0#4.0#0##5900000000031#0#####0", site.W("Wypisz_Zam_Kontrahenci_szczegoly", Args("2")));
+        Assert.Equal("", site.W("Wypisz_Zam_Kontrahenci_szczegoly", Args("1")));
+        Assert.Equal("Błąd", site.Post("ws_wydawka", "Wypisz_Zam_Kontrahenci_szczegoly", Site.Session("t-none", Args(""))));
+    }
 }

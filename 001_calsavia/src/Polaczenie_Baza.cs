@@ -135,10 +135,10 @@ namespace calsavia
         }
 
         /// <summary>Wiersze złączone separatorem wierszy, wartości w wierszu separatorem pól; "" gdy brak wierszy.</summary>
-        public string SQL_SelectStr_pusta(string user, string g, string idurzadzenia, string sql, string[] kolumny, string separatorPol, string separatorWierszy)
+        public string SQL_SelectStr_pusta(string user, string g, string idurzadzenia, string sql, string[] kolumny, string separatorPol, string separatorWierszy, params SqlParameter[] parametry)
         {
             List<string> wiersze = new List<string>();
-            foreach (string[] w in Wiersze(user, g, idurzadzenia, sql, kolumny, new SqlParameter[0])) { wiersze.Add(string.Join(separatorPol, w)); }
+            foreach (string[] w in Wiersze(user, g, idurzadzenia, sql, kolumny, parametry)) { wiersze.Add(string.Join(separatorPol, w)); }
             return string.Join(separatorWierszy, wiersze);
         }
 
@@ -171,9 +171,9 @@ namespace calsavia
             return Wykonaj(user, g, idurzadzenia, sql, parametry);
         }
 
-        public int WykonajDEL(string user, string g, string idurzadzenia, string sql)
+        public int WykonajDEL(string user, string g, string idurzadzenia, string sql, params SqlParameter[] parametry)
         {
-            return Wykonaj(user, g, idurzadzenia, sql, new SqlParameter[0]);
+            return Wykonaj(user, g, idurzadzenia, sql, parametry);
         }
 
         /// <summary>"wykonano" gdy polecenie się wykonało, w przeciwnym razie opis błędu.</summary>
@@ -182,6 +182,21 @@ namespace calsavia
             try
             {
                 Wykonaj(user, g, idurzadzenia, sql, parametry);
+                return "wykonano";
+            }
+            catch (Exception e)
+            {
+                return "Błąd:" + e.Message;
+            }
+        }
+
+        /// <summary>"wykonano" albo opis błędu, jak wyżej; noweId: id wiersza wstawionego tym poleceniem (SCOPE_IDENTITY), "" przy błędzie.</summary>
+        public string WykonajIIN_pusta(string user, string g, string idurzadzenia, string sql, out string noweId)
+        {
+            noweId = "";
+            try
+            {
+                noweId = SQL_Select(user, g, idurzadzenia, sql + "; select SCOPE_IDENTITY() as noweId", new[] { "noweId" })[0];
                 return "wykonano";
             }
             catch (Exception e)

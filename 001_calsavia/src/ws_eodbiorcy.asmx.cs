@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.Web;
 using System.Web.Services;
 
@@ -26,11 +27,11 @@ namespace calsavia
                 DateTime data;
                 string id_dostawy = "";
                 sql = string.Format("Select top 1 data,id_grprod FROM [dok_zam] where zam_id={0}",
-                    zmr.ReplaceAmrykany(zamid));
+                    "@zamid");
                 n = new string[] { "data", "id_grprod" };
-                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n);
+                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n, new SqlParameter("@zamid", zamid));
 
-                data_zmr = wynik[0].Substring(0, 10);
+                data_zmr = wynik[0].Length < 10 ? wynik[0] : wynik[0].Substring(0, 10);
                 try
                 {
                     data = DateTime.ParseExact(data_zmr, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
@@ -112,9 +113,9 @@ namespace calsavia
                     try
                     {
                         sql = string.Format("SELECT top 1 poprawiano_id FROM [usunieto] where id_dokumentu={0} and rodzaj='zamowienia' and login_id={1} and kto_usunol='{2}' and komp='ANDR:'+'{3}' order by poprawiano_id desc",
-                            zmr.ReplaceAmrykany(zamid), skl_kod, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia));
+                            "@zamid", skl_kod, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia));
                         n = new string[] { "poprawiano_id" };
-                        poppoz = pb1.SQL_Select(user, g, idurzadzenia, sql, n)[0];
+                        poppoz = pb1.SQL_Select(user, g, idurzadzenia, sql, n, new SqlParameter("@zamid", zamid))[0];
                     
                         pb1.dologuIU(user, g, idurzadzenia, "poprawiano_id:" + poppoz);
                         if (zmr.varlong(poppoz) > 0) { break; }
@@ -124,8 +125,8 @@ namespace calsavia
                                 rodzaj,id_dokumentu,id_kontrahenta,data_dokumentu,data_usuniecia,operacja,login_id,kto_usunol,komp,ip
                                 ) select top 1 'zamowienia',zam_id,konh_id,data,getdate(),'popraw',{0},'{2}','ANDR:'+'{3}',''
                                 from dok_zam where zam_id={1}",
-                                skl_kod, zmr.ReplaceAmrykany(zamid), zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia));
-                            pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                                skl_kod, "@zamid", zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia));
+                            pb1.WykonajIIN(user, g, idurzadzenia, sql, new SqlParameter("@zamid", zamid));
                         }
                     }
                     catch (Exception ex)
@@ -139,9 +140,9 @@ namespace calsavia
                 try
                 {
                     sql = String.Format("SELECT top 1 countt,id_poz FROM [dok_zam_zawart] where zam_id={0} and prod_id={1}",
-                        zmr.ReplaceAmrykany(zamid), idprod);
+                        "@zamid", idprod);
                     n = new string[] { "countt", "id_poz" };
-                    wynik2 = pb1.SQL_Select(user, g, idurzadzenia, sql, n);
+                    wynik2 = pb1.SQL_Select(user, g, idurzadzenia, sql, n, new SqlParameter("@zamid", zamid));
                     countt = wynik2[0]; 
                     idpoz = wynik2[1];
                     pb1.dologuIU(user, g, idurzadzenia, "countt:" + countt); pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + idpoz);
@@ -173,8 +174,8 @@ namespace calsavia
                         ,[zlogin_id]={6}
                         from dok_zam_zawart as t where zam_id={3} and prod_id={4} and countt={5}",
                         zmr.ReplaceAmrykany(ilosc.Replace(",", ".")), 1, "",
-                        zmr.ReplaceAmrykany(zamid), idprod, countt, skl_kod,
-                        zmr.ReplaceAmrykany(kurs));
+                        "@zamid", idprod, countt, skl_kod,
+                        zmr.ReplaceAmrykany(kurs).Replace("]", "]]"));
                     }
                     else {
                         sqlPopraw = String.Format(@"update t set 
@@ -183,10 +184,10 @@ namespace calsavia
                         ,[zlogin_id]={6}
                         from dok_zam_zawart as t where zam_id={3} and prod_id={4} and countt={5}",
                         zmr.ReplaceAmrykany(ilosc.Replace(",", ".")), 1, "",
-                        zmr.ReplaceAmrykany(zamid), idprod, countt, skl_kod,
-                        zmr.ReplaceAmrykany(kurs));
+                        "@zamid", idprod, countt, skl_kod,
+                        zmr.ReplaceAmrykany(kurs).Replace("]", "]]"));
                     }
-                    pb1.WykonajUPD(user, g, idurzadzenia, sqlPopraw);
+                    pb1.WykonajUPD(user, g, idurzadzenia, sqlPopraw, new SqlParameter("@zamid", zamid));
                     if (!poppoz.Equals(""))
                     {
                         sql = String.Format(@"Insert into usunieto_zawart (
@@ -196,19 +197,19 @@ namespace calsavia
                         ,[ilosc_wds]
                         ) select top 1 
                         zam_id,{0},id_poz
-                        ,ilosc{4}
+                        ,[ilosc{4}]
                         ,prod_id
                         ,ilosc_wds
                         from dok_zam_zawart as t where zam_id={1} and prod_id={2} and countt={3}",
-                        poppoz, zmr.ReplaceAmrykany(zamid), idprod, countt,
-                        zmr.ReplaceAmrykany(kurs));
-                        pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                        poppoz, "@zamid", idprod, countt,
+                        zmr.ReplaceAmrykany(kurs).Replace("]", "]]"));
+                        pb1.WykonajIIN(user, g, idurzadzenia, sql, new SqlParameter("@zamid", zamid));
                     }
                     if (ilosc.Equals("0"))
                     {
                         sqlPopraw = String.Format("delete from dok_zam_zawart where zam_id={0} and ilosc1=0 and ilosc2=0 and ilosc3=0 and ilosc4=0 and ilosc5=0 and ilosc6=0 and ilosc7=0 and ilosc8=0 and ilosc9=0",
-                            zmr.ReplaceAmrykany(zamid));
-                        pb1.WykonajDEL(user, g, idurzadzenia, sqlPopraw);
+                            "@zamid");
+                        pb1.WykonajDEL(user, g, idurzadzenia, sqlPopraw, new SqlParameter("@zamid", zamid));
                     }
                     if (!odbiorca.Equals(""))
                     {
@@ -218,9 +219,9 @@ namespace calsavia
                             ,'{0}'
                             from dok_zam_zawart as t where zam_id={1} and prod_id={2} and countt={3}",
                         zmr.ReplaceAmrykany(odbiorca),
-                        zmr.ReplaceAmrykany(zamid), idprod, countt);
+                        "@zamid", idprod, countt);
                         pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:odb:" + sql);
-                        pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                        pb1.WykonajIIN(user, g, idurzadzenia, sql, new SqlParameter("@zamid", zamid));
                     }
                 }
                 else
@@ -230,9 +231,9 @@ namespace calsavia
                     try
                     {
                         sql = String.Format(@"SELECT top 1 id_poz FROM [dok_zam_zawart] where zam_id={0} order by id_poz desc",
-                            zmr.ReplaceAmrykany(zamid));
+                            "@zamid");
                         n = new string[] { "id_poz" };
-                        wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n);
+                        wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n, new SqlParameter("@zamid", zamid));
                         pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + wynik[0]);
                         idpoz = wynik[0];
                         try
@@ -264,11 +265,11 @@ namespace calsavia
                         ,{4}
                         ,{5}
                         from produkty where prod_id={3}",
-                            zmr.ReplaceAmrykany(zamid), idpoz
+                            "@zamid", idpoz
                         , zmr.ReplaceAmrykany(ilosc.Replace(",", "."))
                         , idprod
-                        , 1, skl_kod, zmr.ReplaceAmrykany(kurs));
-                        pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                        , 1, skl_kod, zmr.ReplaceAmrykany(kurs).Replace("]", "]]"));
+                        pb1.WykonajIIN(user, g, idurzadzenia, sql, new SqlParameter("@zamid", zamid));
                     }
                     sql = String.Format(@"Insert into usunieto_zawart (
                     ddout_ID,poprawiano_id,id_poz                   
@@ -281,11 +282,11 @@ namespace calsavia
                     ,{3}
                     ,{4}
                     from produkty where prod_id={3}",
-                        zmr.ReplaceAmrykany(zamid), idpoz
+                        "@zamid", idpoz
                     , zmr.ReplaceAmrykany(ilosc.Replace(",", "."))
                     , idprod
                     , 1, poppoz);
-                    pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                    pb1.WykonajIIN(user, g, idurzadzenia, sql, new SqlParameter("@zamid", zamid));
                     if (!odbiorca.Equals(""))
                     {
                         sql = String.Format(@"Insert into dok_zam_komentarze (zam_id,prod_id,id_poz,wyjazd,OdbiorcaStr1) 
@@ -294,9 +295,9 @@ namespace calsavia
                             ,'{0}'
                             from dok_zam_zawart as t where zam_id={1} and prod_id={2} and id_poz={3}",
                         zmr.ReplaceAmrykany(odbiorca),
-                        zmr.ReplaceAmrykany(zamid), idprod, idpoz);
+                        "@zamid", idprod, idpoz);
                         pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje:odb:" + sql);
-                        pb1.WykonajIIN(user, g, idurzadzenia, sql);
+                        pb1.WykonajIIN(user, g, idurzadzenia, sql, new SqlParameter("@zamid", zamid));
                     }
                 }
 
@@ -351,7 +352,7 @@ namespace calsavia
                 sql = "";
 
                 sql = String.Format(@"
-                                Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok) 
+                                Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,id_sklepu,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,id_grprod) 
                                 Values(
                                 getdate()
                                 ,getdate()
@@ -360,17 +361,18 @@ namespace calsavia
                                 ,isnull((select top 1 mag_id from s_magazyny where nazwa='{7}'),0)
                                 ,{4}
                                 ,{9}
+                                ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{10}'), 0)
                                 )",
                     zmr.ReplaceAmrykany(kon_naz_skrot),
                     DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString(),
                     NazwaTabeli(zmr.ReplaceAmrykany(Tablica)), sql_numerstr,
                     "1", "",
-                    zmr.ReplaceAmrykany(Magazyn), user, sql_numndok);
-                string blad;
-                blad = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql);
+                    zmr.ReplaceAmrykany(Magazyn), user, sql_numndok, zmr.ReplaceAmrykany(GrupaProd));
+                string blad, noweId;
+                blad = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql, out noweId);
                 if (blad.Equals("wykonano"))
                 {
-                    sql = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", NazwaTabeli(Tablica));
+                    sql = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} where DDOUT_ID={1}", NazwaTabeli(Tablica), zmr.varlong(noweId));
                     n = new string[] { "DDOUT_ID" };
                     wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n);
                     try
@@ -461,7 +463,7 @@ namespace calsavia
                 if (pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089")) { status = "0"; }
                 sql = "";
                 sql = String.Format(@"
-                            Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,kier_id) 
+                            Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,kier_id,numer_dok_wis) 
                             Values(
                             DATEADD(day, {10}, getdate())
                             ,DATEADD(day, {10}, getdate())
@@ -473,6 +475,7 @@ namespace calsavia
                             ,'{8}'
                             ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{9}'), 0)
                             ,isnull((Select top 1 kier.KONH_ID from [KONTRAHENCI] as kier WHERE kier.KONH_NAZ_SKROT='{11}'),0)
+                            ,'{14}'
                             )",
                     zmr.ReplaceAmrykany(kon_naz_skrot)
                     , DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString()
@@ -480,12 +483,12 @@ namespace calsavia
                     status, "",
                     zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(GrupaProd),
                     iledni,
-                    zmr.ReplaceAmrykany(kier_skrot), sql_numerstr, sql_numndok);
-                string blad;
-                blad = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql);
+                    zmr.ReplaceAmrykany(kier_skrot), sql_numerstr, sql_numndok, zakres);
+                string blad, noweId;
+                blad = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql, out noweId);
                 if (blad.Equals("wykonano"))
                 {
-                    sql = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", NazwaTabeli(Tablica));
+                    sql = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} where DDOUT_ID={1}", NazwaTabeli(Tablica), zmr.varlong(noweId));
                     n = new string[] { "DDOUT_ID" };
                     wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n);
                     try
@@ -579,7 +582,7 @@ namespace calsavia
                 }
                 sql = "";
                 sql = String.Format(@"
-                            Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod) 
+                            Insert into {3}(DDOUT_DATA_WYST,DDOUT_DATA_SPRZ,KONH_ID,STATUS_ID,MAGAZYN_ID,DDOUT_NUMER,num_ndok,FAKOUT_WYST,id_grprod,numer_dok_wis) 
                             Values(
                             getdate()
                             ,getdate()
@@ -590,20 +593,21 @@ namespace calsavia
                             ,{9}
                             ,'{8}'
                             ,isnull((select top 1 id_grprod from s_grupy_produkcyjne where Grupa_w_Zam = '{11}'), 0)
+                            ,'{12}'
                             )",
                     zmr.ReplaceAmrykany(kon_naz_skrot)
                     , DateTime.Now.Month.ToString(), DateTime.Now.Year.ToString()
                     , NazwaTabeli(zmr.ReplaceAmrykany(Tablica)), "",
                     status, "",
                     zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(user), sql_numndok, sql_numerstr,
-                    zmr.ReplaceAmrykany(GrupaProd));
-                string blad;
-                blad = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql);
+                    zmr.ReplaceAmrykany(GrupaProd), zakres);
+                string blad, noweId;
+                blad = pb1.WykonajIIN_pusta(user, g, idurzadzenia, sql, out noweId);
                 if (blad.Equals("wykonano"))
                 {
                     string ret = "";
                     for (int i=0;i<10;i++) {
-                        sql = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} order by DDOUT_ID desc", NazwaTabeli(Tablica));
+                        sql = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} where DDOUT_ID={1}", NazwaTabeli(Tablica), zmr.varlong(noweId));
                         n = new string[] { "DDOUT_ID" };
                         wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n);
                         try

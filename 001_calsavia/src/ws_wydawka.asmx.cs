@@ -47,9 +47,13 @@ namespace calsavia
                 DateTime dzien = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", CultureInfo.InvariantCulture);
                 string stMessage="";
                 string zwrotId=zmm.Dodaj_DOK_konh_naz_skrot(user, g, idurzadzenia,tryb,konh_naz_skrot,"główny","","","","","","","","", dzien, kurs, trasa, drukowano.Equals("true"),"",stMessage);
+                if (zwrotId.ToLower().Contains("błąd"))
+                { return zwrotId; }
                 zmr.varlong(zwrotId);
 
-                zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia, tryb, zwrotId, prod_naz_skrot, Ilosc,"","","","","", konh_naz_skrot,dzien,"",IloscSzt,"","");
+                string opiszwr = zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia, tryb, zwrotId, prod_naz_skrot, Ilosc,"","","","","", konh_naz_skrot,dzien,"",IloscSzt,"","");
+                if (opiszwr.ToLower().Contains("błąd"))
+                { return opiszwr; }
                 return "ok";
             }
             catch (Exception o)
@@ -236,7 +240,9 @@ namespace calsavia
                 pb1.dologuIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_naz_skrot:data:" + dzien.ToString());
 
 
-                zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia,trybstary,Zwrotid, prod_naz_skrot, Ilosc,"","","","","", konh_naz_skrot,dzien,"",IloscSzt,"","");
+                string opiszwr = zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia,trybstary,Zwrotid, prod_naz_skrot, Ilosc,"","","","","", konh_naz_skrot,dzien,"",IloscSzt,"","");
+                if (opiszwr.ToLower().Contains("błąd"))
+                { return opiszwr; }
 
                 return "ok";
 
@@ -385,6 +391,9 @@ namespace calsavia
 
             try
             {
+                bool err=!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Produkty_szczegoly");
+                if(err)
+                { return "Błąd"; }
                 SprawdzKurs(kurs);
 
                 DateTime dzien = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", CultureInfo.InvariantCulture);
@@ -714,6 +723,9 @@ namespace calsavia
         {
             try
             {
+                bool err=!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Zam_Kontrahenci_szczegoly");
+                if(err)
+                { return "Błąd"; }
                 SprawdzKurs(kurs);
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_Zam_Kontrahenci_szczegoly"+dzienYYYYMMDD);
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_Zam_Kontrahenci_szczegoly"+konh_skrot);
@@ -784,8 +796,8 @@ namespace calsavia
                 }
                 if (!zamid.Equals(""))
                 {
-                    dolaczenie_aso_skrp = dolaczenie_aso_skrp + " and dz.zam_id=" + zmr.ReplaceAmrykany(zamid);
-                    dolaczenie_aso_skrp2 = dolaczenie_aso_skrp2 + " and dz.zam_id=" + zmr.ReplaceAmrykany(zamid);
+                    dolaczenie_aso_skrp = dolaczenie_aso_skrp + " and dz.zam_id=@zamid";
+                    dolaczenie_aso_skrp2 = dolaczenie_aso_skrp2 + " and dz.zam_id=@zamid";
 
                 }
 
@@ -1248,8 +1260,7 @@ namespace calsavia
                     {
                         if (!rodzajaso.Contains("'"))
                         { rodzajaso = "'" + rodzajaso + "'"; }
-                        dolaczenie_aso_skrp = dolaczenie_aso_skrp + " and p.rodzaj in(" + rodzajaso + ")";
-                        dolaczenie_aso_skrp2 = dolaczenie_aso_skrp2 + " and p.rodzaj in(" + rodzajaso + ")";
+                        SQLText = SQLText + " and p.rodzaj in(" + rodzajaso + ")";
                     }
                 }
                 else
@@ -1261,8 +1272,7 @@ namespace calsavia
                         if (!rodzajaso.Contains("'"))
                         { rodzajaso = "'" + rodzajaso + "'"; }
                       
-                        dolaczenie_aso_skrp = dolaczenie_aso_skrp + " and p.rodzaj in(" + rodzajaso + ")";
-                        dolaczenie_aso_skrp2 = dolaczenie_aso_skrp2 + " and p.rodzaj in(" + rodzajaso + ")";
+                        SQLText = SQLText + " and p.rodzaj in(" + rodzajaso + ")";
                     }
                     else
                     { SQLText = SQLText + " and (p.rodzaj='P')"; }
@@ -1294,7 +1304,7 @@ namespace calsavia
                 string[] tt = { "prod_naz_skrot", "prod_nazwa_id", "zam", "wyd","wydkg","nic","prod_kod_ean","wagawydania","zam1","zam2","zam3","zam4","bylowydanie" };
                 try
                 {
-                    return pb1.SQL_SelectStr_pusta(user,g,idurzadzenia, SQLText, tt,"#","!@$!"); 
+                    return pb1.SQL_SelectStr_pusta(user,g,idurzadzenia, SQLText, tt,"#","!@$!", new SqlParameter("@zamid", zamid)); 
                 }
                 catch
                 {
@@ -1361,7 +1371,7 @@ if (setiloscyKursow < 1) { setiloscyKursow=1; }
                     {
                         if (!grupaaso.Contains("'"))
                         { grupaaso = "'" + grupaaso + "'"; }
-                        sqlQuary = sqlQuary + " and p.grupa6 in (" + grupaaso + ")";
+                        sqlQuary = sqlQuary + " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and pp.grupa6 in (" + grupaaso + "))=1";
                     }
 
 
@@ -1543,7 +1553,7 @@ if (setiloscyKursow < 1) { setiloscyKursow=1; }
                     {
                         if (!grupaaso.Contains("'"))
                         { grupaaso = "'" + grupaaso + "'"; }
-                        polegrupaprod = polegrupaprod + " and p.grupa6 in (" + grupaaso + ")";
+                        polegrupaprod = polegrupaprod + " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and pp.grupa6 in (" + grupaaso + "))=1";
                     }
 
 
@@ -1776,7 +1786,7 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
                     {
                         if (!grupaaso.Contains("'"))
                         { grupaaso = "'" + grupaaso + "'"; }
-                        sqlQuary = sqlQuary + " and p.grupa6 in (" + grupaaso + ")";
+                        sqlQuary = sqlQuary + " and (select top 1 1 from Produkty as pp where pp.prod_id=dzz.prod_id and pp.grupa6 in (" + grupaaso + "))=1";
                     }
 
                     string gprod = SYS_GrupaProd_s_waga(user, g, idurzadzenia);

@@ -356,6 +356,13 @@ static object? Value(BinaryReader r)
                 for (uint chunk = r.ReadUInt32(); chunk != 0; chunk = r.ReadUInt32()) data.Write(r.ReadBytes((int)chunk));
                 return enc.GetString(data.ToArray());
             }
+        case 0x63:
+            {
+                // NTEXT, which SqlClient sends for a long statement: max length, collation, length, text
+                r.ReadBytes(9);
+                int len = r.ReadInt32();
+                return len == -1 ? null : Encoding.Unicode.GetString(r.ReadBytes(len));
+            }
         case 0x26: case 0x68:
             {
                 r.ReadByte();

@@ -1,5 +1,5 @@
 // Stand-in for SQL Server (see Program.cs): rewrites the T-SQL that the project sends into SQLite SQL.
-// It knows only the constructs the project uses: TOP n, isnull, getdate(), DATEADD(day, ...),
+// It knows only the constructs the project uses: TOP n, isnull, getdate(), SCOPE_IDENTITY(), DATEADD(day, ...),
 // CONVERT(type, x[, style]), CAST(x AS type), substring, + between text, UPDATE alias SET ... FROM
 // table AS alias, N'...', and in CREATE TABLE the identity columns and case-insensitive text columns.
 using System.Collections.Generic;
@@ -125,6 +125,7 @@ static class TSql
             if (call && k.Is("isnull")) t[i] = new Tok(Kind.Word, "ifnull");
             else if (call && k.Is("substring")) t[i] = new Tok(Kind.Word, "substr");
             else if (call && k.Is("getdate")) t[i] = new Tok(Kind.Word, "tds_getdate");
+            else if (call && k.Is("scope_identity")) t[i] = new Tok(Kind.Word, "last_insert_rowid");
             else if (call && k.Is("dateadd") && i + 2 < t.Count && t[i + 2].Kind == Kind.Word)
             {
                 t[i] = new Tok(Kind.Word, "tds_dateadd");
