@@ -10,9 +10,9 @@
  *     inputs=1
  *     offline=1
  * (missing lines or file: load 0, no input pressed, online). While offline=1 the indicator does not
- * answer: get_measurement_st returns a zero pointer and the other calls an error code. Zero and tare are kept per platform in this
- * process: brutto = load - zero, netto = brutto - tare; zeroing sets the zero to the current load
- * and clears the tare. Weights are text with three decimals, unit kg.
+ * answer: get_measurement_st returns a zero pointer and the other calls an error code. Zero and
+ * tare are kept per platform in this process: brutto = load - zero, netto = brutto - tare; zeroing
+ * sets the zero to the current load and clears the tare. Weights are text with three decimals, unit kg.
  */
 #include <stdio.h>
 #include <stdlib.h>
