@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>The bridge started with 002_Pue515Tester/start.sh, its indicator's state in a file of its own.</summary>
+/// <summary>The bridge started with Pue515Tester/start.sh, its indicator's state in a file of its own.</summary>
 public sealed class Bridge : IDisposable
 {
     public readonly string Dir = Directory.CreateTempSubdirectory("pue515").FullName;
@@ -14,7 +14,7 @@ public sealed class Bridge : IDisposable
     public Bridge()
     {
         Scale(0, 0, 0);
-        var start = new ProcessStartInfo("bash", $"{Paths.Root}/002_Pue515Tester/start.sh") { WorkingDirectory = Dir, RedirectStandardOutput = true };
+        var start = new ProcessStartInfo("bash", $"{Paths.Root}/Pue515Tester/start.sh") { WorkingDirectory = Dir, RedirectStandardOutput = true };
         start.Environment["PUE515_SCALE"] = Path.Combine(Dir, "scale.txt");
         process = Process.Start(start)!;
         process.BeginOutputReadLine();

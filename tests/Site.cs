@@ -10,11 +10,11 @@ static class Paths
 {
     public static readonly string Root = Find(AppContext.BaseDirectory);
 
-    static string Find(string dir) => Directory.Exists(Path.Combine(dir, "001_calsavia")) ? dir : Find(Path.GetDirectoryName(dir.TrimEnd('/'))!);
+    static string Find(string dir) => Directory.Exists(Path.Combine(dir, "calsavia")) ? dir : Find(Path.GetDirectoryName(dir.TrimEnd('/'))!);
 }
 
 /// <summary>
-/// The web services started with 001_calsavia/start.sh --example on a database of their own, and a session of
+/// The web services started with calsavia/start.sh --example on a database of their own, and a session of
 /// user jan on device 1 (token "t-main").
 /// </summary>
 public sealed class Site : IDisposable
@@ -28,7 +28,7 @@ public sealed class Site : IDisposable
     public Site()
     {
         File.Delete(db);
-        var start = new ProcessStartInfo("bash", $"{Paths.Root}/001_calsavia/start.sh --example") { RedirectStandardOutput = true, RedirectStandardError = true };
+        var start = new ProcessStartInfo("bash", $"{Paths.Root}/calsavia/start.sh --example") { RedirectStandardOutput = true, RedirectStandardError = true };
         start.Environment["CALSAVIA_PORT"] = Port.ToString();
         start.Environment["CALSAVIA_DB"] = db;
         process = Process.Start(start)!;
