@@ -24,8 +24,8 @@ namespace Pue515Tester
             Waga waga = new Waga("127.0.0.1");
             // This writer is replaced by a network-stream writer on every pass of the inner loop,
             // so replies never go to this file, which is closed at once.
-            BinaryWriter s = new BinaryWriter(File.Open("fileName.bin", FileMode.Create));
-            s.Close();
+            BinaryWriter writer = new BinaryWriter(File.Open("fileName.bin", FileMode.Create));
+            writer.Close();
         // Every disconnect jumps back here and builds a fresh listener on the same port, so only
         // one client is served at a time.
         Begin: while (true)
@@ -53,7 +53,7 @@ namespace Pue515Tester
                         // BinaryWriter.Write(string) sends a 7-bit-encoded length prefix before
                         // the characters. For example, "TOK" goes out as 0x03 followed by the 3
                         // bytes, so the client must read that prefix.
-                        s = new BinaryWriter(client.GetStream());
+                        writer = new BinaryWriter(client.GetStream());
                         // ReadChar decodes UTF-8 by default. Command letters are ASCII, so one
                         // byte is one command.
                         znak = reader.ReadChar().ToString();
@@ -101,9 +101,9 @@ namespace Pue515Tester
                         case "S":
                             {
                                 Console.WriteLine("Ważenie.");
-                                staw = waga.waganetto(platformNumber).ToString();
-                                s.Write("S" + staw + "OK");
-                                Console.WriteLine("Wysłano stan wagi." + "{0}", staw.ToString());
+                                staw = waga.waganetto(platformNumber);
+                                writer.Write("S" + staw + "OK");
+                                Console.WriteLine("Wysłano stan wagi.{0}", staw);
                                 break;
                             }
                         // N, A and E always address platform index 1 (the second platform),
@@ -113,9 +113,9 @@ namespace Pue515Tester
                                 Console.WriteLine("Ważenie 2.");
                                 // The reply prefix here is "W", not "N", so clients must expect
                                 // "W…OK" for this command.
-                                staw = waga.waganetto(1).ToString();
-                                s.Write("W" + staw + "OK");
-                                Console.WriteLine("Wysłano stan wagi 2." + "{0}", staw.ToString());
+                                staw = waga.waganetto(1);
+                                writer.Write("W" + staw + "OK");
+                                Console.WriteLine("Wysłano stan wagi 2.{0}", staw);
                                 break;
                             }
                         case "T":
@@ -124,7 +124,7 @@ namespace Pue515Tester
                                 // The return code of tarring is not checked, so "TOK" is sent even
                                 // if the indicator refused.
                                 waga.taruj(platformNumber);
-                                s.Write("TOK");
+                                writer.Write("TOK");
                                 Console.WriteLine("Dokonano tarowania.");
                                 break;
                             }
@@ -132,7 +132,7 @@ namespace Pue515Tester
                             {
                                 Console.WriteLine("Tarowanie wagi 2.");
                                 waga.taruj(1);
-                                s.Write("AOK");
+                                writer.Write("AOK");
                                 Console.WriteLine("Dokonano tarowania 2.");
                                 break;
                             }
@@ -140,7 +140,7 @@ namespace Pue515Tester
                             {
                                 Console.WriteLine("Zerowanie wagi.");
                                 waga.zeruj(platformNumber);
-                                s.Write("ZOK");
+                                writer.Write("ZOK");
                                 Console.WriteLine("Dokonano zerowania wagi.");
                                 break;
                             }
@@ -148,7 +148,7 @@ namespace Pue515Tester
                             {
                                 Console.WriteLine("Zerowanie wagi 2.");
                                 waga.zeruj(1);
-                                s.Write("EOK");
+                                writer.Write("EOK");
                                 Console.WriteLine("Dokonano zerowania wagi 2.");
                                 break;
                             }
@@ -159,28 +159,28 @@ namespace Pue515Tester
                             {
                                 platformNumber = 0;
                                 Console.WriteLine("Usawiono platformę nr:{0}", platformNumber + 1);
-                                s.Write("1OK");
+                                writer.Write("1OK");
                                 break;
                             }
                         case "2":
                             {
                                 platformNumber = 1;
                                 Console.WriteLine("Usawiono platformę nr:{0}", platformNumber + 1);
-                                s.Write("2OK");
+                                writer.Write("2OK");
                                 break;
                             }
                         case "3":
                             {
                                 platformNumber = 2;
                                 Console.WriteLine("Usawiono platformę nr:{0}", platformNumber + 1);
-                                s.Write("3OK");
+                                writer.Write("3OK");
                                 break;
                             }
                         case "4":
                             {
                                 platformNumber = 3;
                                 Console.WriteLine("Usawiono platformę nr:{0}", platformNumber + 1);
-                                s.Write("4OK");
+                                writer.Write("4OK");
                                 break;
                             }
 
@@ -189,21 +189,20 @@ namespace Pue515Tester
                     }
                     // The whole inputs bitmask is matched below, so case "1" means only bit 0 is
                     // set and "2" means only bit 1. Both pressed gives 3, which falls to default.
-                    int a = waga.przyciski();
-                    switch (a.ToString())
+                    switch (waga.przyciski().ToString())
                     {
                         case "1":
                             {
                                 if (condition1 == 0)
                                 {
                                     Console.WriteLine("Stan wagi:");
-                                    staw = waga.waganetto(platformNumber).ToString();
+                                    staw = waga.waganetto(platformNumber);
                                     // A button-triggered reading sends the same "S…OK" frame as
                                     // the S command, so the client cannot tell the two apart.
                                     // A client that has broken off is let go, as at a disconnect in the read above.
-                                    try { s.Write("S" + staw + "OK"); }
+                                    try { writer.Write("S" + staw + "OK"); }
                                     catch (IOException) { client.Close(); server.Stop(); Console.WriteLine("Zakończono połączenie"); goto Begin; }
-                                    Console.WriteLine("Wysłano stan wagi." + "{0}", staw.ToString());
+                                    Console.WriteLine("Wysłano stan wagi.{0}", staw);
                                     condition1 = 1;
                                 }
                                 break;
@@ -214,7 +213,7 @@ namespace Pue515Tester
                                 {
                                     Console.WriteLine("Tarowanie");
                                     waga.taruj(platformNumber);
-                                    try { s.Write("TOK"); }
+                                    try { writer.Write("TOK"); }
                                     catch (IOException) { client.Close(); server.Stop(); Console.WriteLine("Zakończono połączenie"); goto Begin; }
                                     Console.WriteLine("Dokonano tarowania.");
                                     condition2 = 1;
