@@ -18,7 +18,7 @@ namespace calsavia
         {
             if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "mk_Dodaj_zam_pozycje")) { return ("mk_Dodaj_zam_pozycje-Błąd(1):"); }
             string sql;
-            string[] n;
+            string[] kolumny;
             string[] wynik;
             string blad = "";
             if (pb1.NIP.Equals("9441860268") || pb1.NIP.Equals("9442182089"))
@@ -28,8 +28,8 @@ namespace calsavia
                 string id_dostawy = "";
                 sql = string.Format("Select top 1 data,id_grprod FROM [dok_zam] where zam_id={0}",
                     "@zamid");
-                n = new string[] { "data", "id_grprod" };
-                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n, new SqlParameter("@zamid", zamid));
+                kolumny = new string[] { "data", "id_grprod" };
+                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumny, new SqlParameter("@zamid", zamid));
 
                 data_zmr = wynik[0].Length < 10 ? wynik[0] : wynik[0].Substring(0, 10);
                 try
@@ -92,8 +92,8 @@ namespace calsavia
                 sql = string.Format(@"
                         select top 1 prod_id from PRODUKTY where prod_naz_skrot='{0}'",
                     zmr.ReplaceAmrykany(prod_skrot));
-                n = new string[] { "prod_id" };
-                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n);
+                kolumny = new string[] { "prod_id" };
+                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumny);
                 idprod = "0";
                 try
                 {
@@ -114,8 +114,8 @@ namespace calsavia
                     {
                         sql = string.Format("SELECT top 1 poprawiano_id FROM [usunieto] where id_dokumentu={0} and rodzaj='zamowienia' and login_id={1} and kto_usunol='{2}' and komp='ANDR:'+'{3}' order by poprawiano_id desc",
                             "@zamid", skl_kod, zmr.ReplaceAmrykany(user), zmr.ReplaceAmrykany(idurzadzenia));
-                        n = new string[] { "poprawiano_id" };
-                        poppoz = pb1.SQL_Select(user, g, idurzadzenia, sql, n, new SqlParameter("@zamid", zamid))[0];
+                        kolumny = new string[] { "poprawiano_id" };
+                        poppoz = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumny, new SqlParameter("@zamid", zamid))[0];
                     
                         pb1.dologuIU(user, g, idurzadzenia, "poprawiano_id:" + poppoz);
                         if (zmr.varlong(poppoz) > 0) { break; }
@@ -141,8 +141,8 @@ namespace calsavia
                 {
                     sql = String.Format("SELECT top 1 countt,id_poz FROM [dok_zam_zawart] where zam_id={0} and prod_id={1}",
                         "@zamid", idprod);
-                    n = new string[] { "countt", "id_poz" };
-                    wynik2 = pb1.SQL_Select(user, g, idurzadzenia, sql, n, new SqlParameter("@zamid", zamid));
+                    kolumny = new string[] { "countt", "id_poz" };
+                    wynik2 = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumny, new SqlParameter("@zamid", zamid));
                     countt = wynik2[0]; 
                     idpoz = wynik2[1];
                     pb1.dologuIU(user, g, idurzadzenia, "countt:" + countt); pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + idpoz);
@@ -232,8 +232,8 @@ namespace calsavia
                     {
                         sql = String.Format(@"SELECT top 1 id_poz FROM [dok_zam_zawart] where zam_id={0} order by id_poz desc",
                             "@zamid");
-                        n = new string[] { "id_poz" };
-                        wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n, new SqlParameter("@zamid", zamid));
+                        kolumny = new string[] { "id_poz" };
+                        wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumny, new SqlParameter("@zamid", zamid));
                         pb1.dologuIU(user, g, idurzadzenia, "id_poz:" + wynik[0]);
                         idpoz = wynik[0];
                         try
@@ -318,7 +318,7 @@ namespace calsavia
 
             string sql;
             string sql_numndok, sql_numerstr;
-            string[] n;
+            string[] kolumny;
             string[] wynik;
             try
             {
@@ -331,8 +331,8 @@ namespace calsavia
                         and {4}
                         ", NazwaTabeli(Tablica), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kon_naz_skrot),
                         zmr.Dat(user, g, idurzadzenia, DateTime.Today, "D.ddout_data_wyst", DateTime.Today));
-                n = new string[] { "DDOUT_ID" };
-                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n);
+                kolumny = new string[] { "DDOUT_ID" };
+                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumny);
                 try
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "jest już dokument:" + wynik[0]);
@@ -373,8 +373,8 @@ namespace calsavia
                 if (blad.Equals("wykonano"))
                 {
                     sql = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} where DDOUT_ID={1}", NazwaTabeli(Tablica), zmr.varlong(noweId));
-                    n = new string[] { "DDOUT_ID" };
-                    wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n);
+                    kolumny = new string[] { "DDOUT_ID" };
+                    wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumny);
                     try
                     {
                         string ret;
@@ -435,10 +435,10 @@ namespace calsavia
                     ", NazwaTabeli(Tablica), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kon_naz_skrot),
                     zmr.Dat(user, g, idurzadzenia, DateTime.Today.AddDays(iledni), "t.ddout_data_wyst", DateTime.Today.AddDays(iledni)), where_append);
 
-                string[] n;
+                string[] kolumny;
                 string[] wynik;
-                n = new string[] { "DDOUT_ID" };
-                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql_index_arch, n);
+                kolumny = new string[] { "DDOUT_ID" };
+                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql_index_arch, kolumny);
                 try
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:jest już dokument:" + wynik[0]);
@@ -489,8 +489,8 @@ namespace calsavia
                 if (blad.Equals("wykonano"))
                 {
                     sql = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} where DDOUT_ID={1}", NazwaTabeli(Tablica), zmr.varlong(noweId));
-                    n = new string[] { "DDOUT_ID" };
-                    wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n);
+                    kolumny = new string[] { "DDOUT_ID" };
+                    wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumny);
                     try
                     {
                         string ret;
@@ -551,10 +551,10 @@ namespace calsavia
                     NazwaTabeli(Tablica), zmr.ReplaceAmrykany(Magazyn), zmr.ReplaceAmrykany(GrupaProd), zmr.ReplaceAmrykany(kon_naz_skrot),
                     zmr.Dat(user, g, idurzadzenia, DateTime.Today, "t.ddout_data_wyst", DateTime.Today), where_append);
 
-                string[] n;
+                string[] kolumny;
                 string[] wynik;
-                n = new string[] { "DDOUT_ID" };
-                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql_index_arch, n);
+                kolumny = new string[] { "DDOUT_ID" };
+                wynik = pb1.SQL_Select(user, g, idurzadzenia, sql_index_arch, kolumny);
                 try
                 {
                     pb1.dologuIU(user, g, idurzadzenia, "mk_Dodaj_zwr:jest już dokument:" + wynik[0]);
@@ -608,8 +608,8 @@ namespace calsavia
                     string ret = "";
                     for (int i=0;i<10;i++) {
                         sql = String.Format(@"SELECT top 1 DDOUT_ID FROM {0} where DDOUT_ID={1}", NazwaTabeli(Tablica), zmr.varlong(noweId));
-                        n = new string[] { "DDOUT_ID" };
-                        wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, n);
+                        kolumny = new string[] { "DDOUT_ID" };
+                        wynik = pb1.SQL_Select(user, g, idurzadzenia, sql, kolumny);
                         try
                         {
                             ret = wynik[0];

@@ -37,9 +37,9 @@ namespace calsavia
             {
 
                 string sqlKtorytabl = "Select top 1 kartotekakh from kontrahenci where konh_naz_skrot<>'' and konh_naz_skrot='" + zmr.ReplaceAmrykany(konh_naz_skrot) + "'";
-                string[] tttkah = { "kartotekakh" };
+                string[] kolumny = { "kartotekakh" };
 
-                string ctabl = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorytabl, tttkah);
+                string ctabl = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorytabl, kolumny);
                 string tryb="dok_dd";
                 if (ctabl.ToUpper().Equals("KS"))
                 { tryb = "dok_rw"; }
@@ -87,9 +87,9 @@ namespace calsavia
 
 
                     string sqlKtorytabl = "Select top 1 kartotekakh from kontrahenci where konh_naz_skrot<>'' and konh_naz_skrot='" + zmr.ReplaceAmrykany(konh_naz_skrot) + "'";
-                    string[] tttkah = { "kartotekakh" };
+                    string[] kolumny = { "kartotekakh" };
 
-                    string ctabl = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorytabl, tttkah);
+                    string ctabl = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorytabl, kolumny);
                     tryb = "dok_dd";
                     if (ctabl.ToUpper().Equals("KS"))
                     { tryb = "dok_rw"; }
@@ -138,9 +138,9 @@ namespace calsavia
 
 
                     string sqlKtorytabl = "Select top 1 kartotekakh from kontrahenci where konh_naz_skrot<>'' and konh_naz_skrot='" + zmr.ReplaceAmrykany(konh_naz_skrot) + "'";
-                    string[] tttkah = { "kartotekakh" };
+                    string[] kolumny = { "kartotekakh" };
 
-                    string ctabl = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorytabl, tttkah);
+                    string ctabl = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorytabl, kolumny);
                     trybstary = "dok_dd";
                     if (ctabl.ToUpper().Equals("KS"))
                     { trybstary = "dok_rw"; }
@@ -156,9 +156,9 @@ namespace calsavia
                 if (tryb.Equals("1"))
                 { 
                 string sqlKtorygrupaprod = "Select top 1 id_grprod from dok_zam where zam_id='" + zmr.ReplaceAmrykany(zamid) + "'";
-                string[] tttpr = { "id_grprod" };
-                string ggg = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorygrupaprod, tttpr).ToUpper();
-                grupaproducenta = zms.SYS_IDGrProd(user, g, idurzadzenia, ggg);
+                string[] kolumny = { "id_grprod" };
+                string id_grprod = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorygrupaprod, kolumny).ToUpper();
+                grupaproducenta = zms.SYS_IDGrProd(user, g, idurzadzenia, id_grprod);
                     tryb2 = "0";
                     if (grupaproducenta.ToLower().Equals("wszystkie"))
                     {
@@ -227,9 +227,9 @@ namespace calsavia
 
 
                     string sqlKtorytabl = "Select top 1 kartotekakh from kontrahenci where konh_naz_skrot<>'' and konh_naz_skrot='" + zmr.ReplaceAmrykany(konh_naz_skrot) + "'";
-                    string[] tttkah = { "kartotekakh" };
+                    string[] kolumny = { "kartotekakh" };
 
-                    string ctabl = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorytabl, tttkah);
+                    string ctabl = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorytabl, kolumny);
                     trybstary = "dok_dd";
                     if (ctabl.ToUpper().Equals("KS"))
                     { trybstary = "dok_rw"; }
@@ -288,9 +288,9 @@ namespace calsavia
 
 
                     string sqlKtorytabl = "Select top 1 kartotekakh from kontrahenci where konh_naz_skrot<>'' and konh_naz_skrot='" + zmr.ReplaceAmrykany(konh_naz_skrot) + "'";
-                    string[] tttkah = { "kartotekakh" };
+                    string[] kolumny = { "kartotekakh" };
 
-                    string ctabl = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorytabl, tttkah);
+                    string ctabl = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorytabl, kolumny);
                     trybstary = "dok_dd";
                     if (ctabl.ToUpper().Equals("KS"))
                     { trybstary = "dok_rw"; }
@@ -303,9 +303,9 @@ namespace calsavia
                 if (tryb.Equals("1"))
                 { 
                 string sqlKtorygrupaprod = "Select top 1 id_grprod from dok_zam where zam_id='" + zmr.ReplaceAmrykany(zamid) + "'";
-                string[] tttpr = { "id_grprod" };
-                string ggg = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorygrupaprod, tttpr).ToUpper();
-                grupaproducenta = zms.SYS_IDGrProd(user, g, idurzadzenia, ggg);
+                string[] kolumny = { "id_grprod" };
+                string id_grprod = pb1.SQL_Select_ciag_PZ(user, g, idurzadzenia, sqlKtorygrupaprod, kolumny).ToUpper();
+                grupaproducenta = zms.SYS_IDGrProd(user, g, idurzadzenia, id_grprod);
                     tryb2 = "0";
                     if (grupaproducenta.ToLower().Equals("wszystkie"))
                     {
@@ -698,11 +698,11 @@ namespace calsavia
 
                SQLText= SQLText+$@"
                         order by konh_numer";
-                string[] tt = { "konh_naz_skrot", "konh_kod", "zam", "wyd", "dok","wagawydania","zam1","zam2","zam3","zam4","bylowydanie"};
+                string[] kolumny = { "konh_naz_skrot", "konh_kod", "zam", "wyd", "dok","wagawydania","zam1","zam2","zam3","zam4","bylowydanie"};
 
             try
                 {
-                    return pb1.SQL_SelectStr_pusta(user,g,idurzadzenia, SQLText, tt,"#","!@$!"); 
+                    return pb1.SQL_SelectStr_pusta(user,g,idurzadzenia, SQLText, kolumny,"#","!@$!"); 
                 }
                 catch
                 {
@@ -1301,10 +1301,10 @@ namespace calsavia
 
                 SQLText = SQLText + $@"
                         order by prod_numer_id";
-                string[] tt = { "prod_naz_skrot", "prod_nazwa_id", "zam", "wyd","wydkg","nic","prod_kod_ean","wagawydania","zam1","zam2","zam3","zam4","bylowydanie" };
+                string[] kolumny = { "prod_naz_skrot", "prod_nazwa_id", "zam", "wyd","wydkg","nic","prod_kod_ean","wagawydania","zam1","zam2","zam3","zam4","bylowydanie" };
                 try
                 {
-                    return pb1.SQL_SelectStr_pusta(user,g,idurzadzenia, SQLText, tt,"#","!@$!", new SqlParameter("@zamid", zamid)); 
+                    return pb1.SQL_SelectStr_pusta(user,g,idurzadzenia, SQLText, kolumny,"#","!@$!", new SqlParameter("@zamid", zamid)); 
                 }
                 catch
                 {
@@ -1514,9 +1514,9 @@ if (setiloscyKursow < 1) { setiloscyKursow=1; }
 
 
 
-                string[] tt1 = {"polle"};
+                string[] kolumny = {"polle"};
 
-                string cout = pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, sqlQuary, tt1);
+                string cout = pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, sqlQuary, kolumny);
 
                 return cout;
 
@@ -1739,9 +1739,9 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
                 sqlQuary = sqlQuary + $@" order by substring(convert(nvarchar,data,120),1,10)";
 
 
-                string[] tt1 = { "dzien" };
+                string[] kolumny = { "dzien" };
 
-                string cout = pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, sqlQuary, tt1);
+                string cout = pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, sqlQuary, kolumny);
 
                 return cout;
 
@@ -1927,9 +1927,9 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
                 sqlQuary += " order by t.nazwa_trasy";
 
 
-                string[] tt1 = { "nazwa_trasy" };
+                string[] kolumny = { "nazwa_trasy" };
 
-                string cout = pb1.SQL_Select_ciag_PZ(user, g,idurzadzenia, sqlQuary, tt1);
+                string cout = pb1.SQL_Select_ciag_PZ(user, g,idurzadzenia, sqlQuary, kolumny);
                 if (!cout.Equals(""))
                 { cout += "#"; }
                 cout += "Bez Trasy";
@@ -2171,9 +2171,9 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
 
 
                 SQLText =SQLText+ " order by p.prod_numer_id";
-                string[] tt1 = { "prod_Naz_skrot" };
+                string[] kolumny = { "prod_Naz_skrot" };
 
-                cout = pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, SQLText, tt1);
+                cout = pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, SQLText, kolumny);
                 return cout;
 
 
@@ -2423,9 +2423,9 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
                 }
                 sqlquary2 += $@" order by k.konh_numer ";
 
-                string[] tt1 = { "konh_naz_skrot", "zam_id","dok", "bylowydanie" };
+                string[] kolumny = { "konh_naz_skrot", "zam_id","dok", "bylowydanie" };
 
-                return pb1.SQL_SelectStr_pusta(user, g,idurzadzenia, sqlquary2, tt1,"#","!@$!"); 
+                return pb1.SQL_SelectStr_pusta(user, g,idurzadzenia, sqlquary2, kolumny,"#","!@$!"); 
 
 
             }
@@ -2459,8 +2459,8 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
 
             try
             {
-                string[] tt1 = { "Grupaaso" };
-                string cout = pb1.SQL_Select(user, g, idurzadzenia, sqlquary2, tt1)[0];
+                string[] kolumny = { "Grupaaso" };
+                string cout = pb1.SQL_Select(user, g, idurzadzenia, sqlquary2, kolumny)[0];
                 pb1.dologuIU(user, g, idurzadzenia, "Grupaaso:" + cout);
                 return cout;
             }
@@ -2484,8 +2484,8 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
 
             try
             {
-                string[] tt1 = { "RodzajAso" };
-                string cout = pb1.SQL_Select(user, g, idurzadzenia, sqlquary2, tt1)[0];
+                string[] kolumny = { "RodzajAso" };
+                string cout = pb1.SQL_Select(user, g, idurzadzenia, sqlquary2, kolumny)[0];
                 pb1.dologuIU(user, g, idurzadzenia, "SYS_RodzajAso_s_waga:"+cout);
                 return cout;
             }
@@ -2509,8 +2509,8 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
 
             try
             {
-                string[] tt1 = { "GrupaProd" };
-                string cout = pb1.SQL_Select(user, g, idurzadzenia, sqlquary2, tt1)[0];
+                string[] kolumny = { "GrupaProd" };
+                string cout = pb1.SQL_Select(user, g, idurzadzenia, sqlquary2, kolumny)[0];
                 pb1.dologuIU(user, g, idurzadzenia, "SYS_GrupaProd_s_waga:" + cout);
                 return cout;
             }
