@@ -30,8 +30,7 @@ namespace calsavia
         [WebMethod]
         public string Dodaj_Pozycje_naz_skrot(string user, string g, string idurzadzenia, string konh_naz_skrot, string prod_naz_skrot, string Ilosc, string kurs, string trasa, string dzienYYYYMMDD, string IloscSzt, string drukowano)
         {
-            bool err=!pb1.IsTokenOkIU(user, g, idurzadzenia, "Dodaj_Pozycje_naz_skrot");
-           if(err)
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Dodaj_Pozycje_naz_skrot"))
             { return "Błąd"; }
             try
             {
@@ -45,11 +44,9 @@ namespace calsavia
                 { tryb = "dok_rw"; }
 
                 DateTime dzien = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", CultureInfo.InvariantCulture);
-                string stMessage="";
-                string zwrotId=zmm.Dodaj_DOK_konh_naz_skrot(user, g, idurzadzenia,tryb,konh_naz_skrot,"główny","","","","","","","","", dzien, kurs, trasa, drukowano.Equals("true"),"",stMessage);
+                string zwrotId=zmm.Dodaj_DOK_konh_naz_skrot(user, g, idurzadzenia,tryb,konh_naz_skrot,"główny","","","","","","","","", dzien, kurs, trasa, drukowano.Equals("true"),"", "");
                 if (zwrotId.ToLower().Contains("błąd"))
                 { return zwrotId; }
-                zmr.varlong(zwrotId);
 
                 string opiszwr = zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia, tryb, zwrotId, prod_naz_skrot, Ilosc,"","","","","", konh_naz_skrot,dzien,"",IloscSzt,"","");
                 if (opiszwr.ToLower().Contains("błąd"))
@@ -71,8 +68,7 @@ namespace calsavia
         [WebMethod]
         public string zam_Dodaj_dok_naz_skrot(string user, string g, string idurzadzenia, string konh_naz_skrot, string kurs, string trasa, string dzienYYYYMMDD, string zamid,string dokum,string drukowano)
         {
-            bool err = !pb1.IsTokenOkIU(user, g, idurzadzenia, "zam_Dodaj_dok_naz_skrot");
-            if (err)
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "zam_Dodaj_dok_naz_skrot"))
             { return "Błąd"; }
             try
             {
@@ -100,12 +96,9 @@ namespace calsavia
                 pb1.dologuIU(user, g, idurzadzenia, "zam_Dodaj_dok_naz_skrot:dzienYYYYMMDD:" + dzienYYYYMMDD);
                 DateTime dzien = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", CultureInfo.InvariantCulture);
                 pb1.dologuIU(user, g, idurzadzenia, "zam_Dodaj_dok_naz_skrot:data:" + dzien.ToString());
-                string stMessage = "";
-                string zwrotId = zmm.Dodaj_DOK_konh_naz_skrot(user, g, idurzadzenia, tryb, konh_naz_skrot, "główny", "", "", "", "", "", "", "", "", dzien, kurs, trasa, drukowano.Equals("true"), zamid, stMessage);
+                string zwrotId = zmm.Dodaj_DOK_konh_naz_skrot(user, g, idurzadzenia, tryb, konh_naz_skrot, "główny", "", "", "", "", "", "", "", "", dzien, kurs, trasa, drukowano.Equals("true"), zamid, "");
                 pb1.dologuIU(user, g, idurzadzenia, "zam_Dodaj_dok_naz_skrot:idZwrotId:" + zwrotId);
-                int zzzz = zmr.varlong(zwrotId);
-
-                return zzzz.ToString();
+                return zmr.varlong(zwrotId).ToString();
 
 
 
@@ -122,8 +115,7 @@ namespace calsavia
         [WebMethod]
         public string zam_Dodaj_Dok_i_Pozycje_naz_skrot(string user, string g, string idurzadzenia, string konh_naz_skrot, string prod_naz_skrot, string Ilosc, string kurs, string trasa, string dzienYYYYMMDD, string zamid,string dokum, string IloscSzt,string drukowano,string tryb,string GrupaProd)
         {
-            bool err = !pb1.IsTokenOkIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_naz_skrot");
-            if (err)
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_naz_skrot"))
             { return "Błąd"; }
             try
             {
@@ -168,7 +160,6 @@ namespace calsavia
                         if (zwrotIdMW.ToLower().Contains("błąd"))
                         { return zwrotIdMW; }
 
-                        int zwrotIdMW2 = zmr.varlong(zwrotIdMW);
                                                    
                         string opiszwr2 = zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia,"DOK_MW",zwrotIdMW,prod_naz_skrot,Ilosc,"","","","","",trasa,dzien,GrupaProd,IloscSzt,"","");
                         if (opiszwr2.ToLower().Contains("błąd"))
@@ -186,7 +177,6 @@ namespace calsavia
                 pb1.dologuIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_naz_skrot:idZwrotId:" + zwrotId);
                 if (zwrotId.ToLower().Contains("błąd"))
                 { return zwrotId; }
-                int zwrotId2=zmr.varlong(zwrotId);
 
                string opiszwr= zmm.wew_Dodaj_Pozycje_naz_skrot(user, g, idurzadzenia,trybstary,zwrotId, prod_naz_skrot, Ilosc,"","","","","", konh_naz_skrot,dzien,"",IloscSzt,"","");
                 if (opiszwr.ToLower().Contains("błąd"))
@@ -211,8 +201,7 @@ namespace calsavia
         [WebMethod]
         public string zam_Dodaj_Pozycje_naz_skrot2(string user, string g, string idurzadzenia, string konh_naz_skrot, string prod_naz_skrot, string Ilosc, string dzienYYYYMMDD,string dokum, string IloscSzt,string Zwrotid)
         {
-            bool err = !pb1.IsTokenOkIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_naz_skrot");
-            if (err)
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_naz_skrot"))
             { return "Błąd"; }
             try
             {
@@ -272,8 +261,7 @@ namespace calsavia
             pb1.dologuIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_ean(IloscSzt):" + IloscSzt);
 
 
-            bool err=!pb1.IsTokenOkIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_ean");
-            if(err)
+            if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_ean"))
             { return "Błąd"; }
             try
             {
@@ -315,7 +303,6 @@ namespace calsavia
                         if (zwrotIdMW.ToLower().Contains("błąd"))
                         { return zwrotIdMW; }
 
-                        int zwrotIdMW2 = zmr.varlong(zwrotIdMW);
 
                         string opiszwr2 = zmm.Dodaj_Pozycje_ean(user, g, idurzadzenia, "DOK_MW", zwrotIdMW, ean, trasa, dzien, iloscdowyd, zamid, IloscSzt, trybzam,GrupaProd);
                         if (opiszwr2.ToLower().Contains("błąd"))
@@ -336,7 +323,6 @@ namespace calsavia
                 pb1.dologuIU(user, g, idurzadzenia, "zam_Dodaj_Pozycje_ean(ZwrotId):" + zwrotId);
                 if (zwrotId.ToLower().Contains("błąd"))
                 { return zwrotId; }
-                int zwrotId2=zmr.varlong(zwrotId);
 
                 string opiszwr= zmm.Dodaj_Pozycje_ean(user, g, idurzadzenia,trybstary,zwrotId, ean, konh_naz_skrot,dzien, iloscdowyd , zamid, IloscSzt, trybzam, grupaproducenta);
                 if (opiszwr.ToLower().Contains("błąd"))
@@ -363,8 +349,7 @@ namespace calsavia
         {
             try
             {
-                bool err=!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_rodzaje_dokumentow");
-                if(err)
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_rodzaje_dokumentow"))
                 { return "Błąd"; }
                 string cout;
 
@@ -391,8 +376,7 @@ namespace calsavia
 
             try
             {
-                bool err=!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Produkty_szczegoly");
-                if(err)
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Produkty_szczegoly"))
                 { return "Błąd"; }
                 SprawdzKurs(kurs);
 
@@ -426,8 +410,7 @@ namespace calsavia
                     dolaczenie_aso_skrp2 = dolaczenie_aso_skrp2 + " and (select top 1 1 from S_Grupy_Produkcyjne as pp where pp.id_grprod=p.id_grprod and Grupa_w_Zam<>'' and Grupa_w_Zam in (" + gprod + "))=1";
                 }
 
-                string sc = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie");
-                if (sc.Equals("1"))
+                if (zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie").Equals("1"))
                 {
                     dolaczenie_aso_skrp = dolaczenie_aso_skrp + " and (select top 1 1 from Produkty_parametry as pp where pp.prod_id=p.prod_id and pp.act_Ewydawka<>0)=1";
                     dolaczenie_aso_skrp2 = dolaczenie_aso_skrp2 + " and (select top 1 1 from Produkty_parametry as pp where pp.prod_id=p.prod_id and pp.act_Ewydawka<>0)=1";
@@ -723,8 +706,7 @@ namespace calsavia
         {
             try
             {
-                bool err=!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Zam_Kontrahenci_szczegoly");
-                if(err)
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Zam_Kontrahenci_szczegoly"))
                 { return "Błąd"; }
                 SprawdzKurs(kurs);
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_Zam_Kontrahenci_szczegoly"+dzienYYYYMMDD);
@@ -760,8 +742,7 @@ namespace calsavia
                     dolaczenie_aso_skrp2 = dolaczenie_aso_skrp2 + " and (select top 1 1 from S_Grupy_Produkcyjne as pp where pp.id_grprod=p.id_grprod and Grupa_w_Zam<>'' and Grupa_w_Zam in (" + gprod + "))=1";
                 }
 
-                string sc = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie");
-                if (sc =="1")
+                if (zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie").Equals("1"))
                 {
                     dolaczenie_aso_skrp = dolaczenie_aso_skrp + " and (select top 1 1 from Produkty_parametry as pp where pp.prod_id=p.prod_id and pp.act_Ewydawka<>0)=1";
                     dolaczenie_aso_skrp2 = dolaczenie_aso_skrp2 + " and (select top 1 1 from Produkty_parametry as pp where pp.prod_id=p.prod_id and pp.act_Ewydawka<>0)=1";
@@ -1327,8 +1308,7 @@ namespace calsavia
         {
             try
             {
-                bool err=!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Kursy");
-                if(err)
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Kursy"))
                 { return "Błąd"; }
                 DateTime dzien = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", CultureInfo.InvariantCulture);
 
@@ -1343,10 +1323,7 @@ namespace calsavia
 
                 if (tryb.Equals("dopisywania"))//tryb -> całość|niewydane|dopisywania
                 {
-                    string zmp="";
-
-zmp = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Set_Ilość_Kursów");
-int setiloscyKursow = zmr.varlong(zmp);
+int setiloscyKursow = zmr.varlong(zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Set_Ilość_Kursów"));
 if (setiloscyKursow < 1) { setiloscyKursow=1; }
                     string cout2 = "";
                     for (int i = 1; i <= setiloscyKursow; i++)
@@ -1356,8 +1333,7 @@ if (setiloscyKursow < 1) { setiloscyKursow=1; }
                     
                     return cout2;
                 }
-                string zmp2 = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Set_Ilość_Kursów");
-                int setiloscyKursow2 = zmr.varlong(zmp2);
+                int setiloscyKursow2 = zmr.varlong(zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Set_Ilość_Kursów"));
                 if (setiloscyKursow2 < 1) { setiloscyKursow2 = 1; }
                     for (int i = 1; i <= setiloscyKursow2; i++)
                 {
@@ -1383,8 +1359,7 @@ if (setiloscyKursow < 1) { setiloscyKursow=1; }
                         sqlQuary = sqlQuary + " and (select top 1 1 from produkty as p inner join S_Grupy_Produkcyjne as pp on p.prod_id=dzz.prod_id  where pp.id_grprod=p.id_grprod and Grupa_w_Zam<>'' and Grupa_w_Zam in (" + gprod + "))=1";
                     }
 
-                    string sc = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie");
-                    if (sc.Equals("1"))
+                    if (zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie").Equals("1"))
                     {
                         sqlQuary = sqlQuary + " and (select top 1 1 from Produkty_parametry as pp where pp.prod_id=dzz.prod_id and pp.act_Ewydawka<>0)=1";
                         string rodzajaso = SYS_RodzajAso_s_waga(user, g, idurzadzenia);
@@ -1516,9 +1491,7 @@ if (setiloscyKursow < 1) { setiloscyKursow=1; }
 
                 string[] kolumny = {"polle"};
 
-                string cout = pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, sqlQuary, kolumny);
-
-                return cout;
+                return pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, sqlQuary, kolumny);
 
 
 
@@ -1539,8 +1512,7 @@ if (setiloscyKursow < 1) { setiloscyKursow=1; }
         {
             try
             {
-                bool err=!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Dzien");
-               if(err)
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Dzien"))
                 { return "Błąd"; }
                 DateTime dzien = DateTime.Today.Date;
                 if (DateTime.Now.Hour >= hourgraniczna) { dzien = DateTime.Today.Date; dzien = dzien.AddDays(1); }
@@ -1565,8 +1537,7 @@ if (setiloscyKursow < 1) { setiloscyKursow=1; }
                         polegrupaprod = polegrupaprod + " and (select top 1 1 from produkty as p inner join S_Grupy_Produkcyjne as pp on p.prod_id=dzz.prod_id where pp.id_grprod=p.id_grprod and Grupa_w_Zam<>'' and Grupa_w_Zam in (" + gprod + "))=1";
                     }
 
-                    string sc = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie");
-                    if (sc.Equals("1"))
+                    if (zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie").Equals("1"))
                     {
                         polegrupaprod = polegrupaprod + " and (select top 1 1 from Produkty_parametry as pp where pp.prod_id=dzz.prod_id and pp.act_Ewydawka<>0)=1";
                         string rodzajaso = SYS_RodzajAso_s_waga(user, g, idurzadzenia);
@@ -1741,9 +1712,7 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
 
                 string[] kolumny = { "dzien" };
 
-                string cout = pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, sqlQuary, kolumny);
-
-                return cout;
+                return pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, sqlQuary, kolumny);
 
 
 
@@ -1797,8 +1766,7 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
                         sqlQuary = sqlQuary + " and (select top 1 1 from produkty as p inner join S_Grupy_Produkcyjne as pp on p.prod_id=dzz.prod_id  where pp.id_grprod=p.id_grprod and Grupa_w_Zam<>'' and Grupa_w_Zam in (" + gprod + "))=1";
                     }
 
-                    string sc = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie");
-                    if (sc.Equals("1"))
+                    if (zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie").Equals("1"))
                     {
                         sqlQuary = sqlQuary + " and (select top 1 1 from Produkty_parametry as pp where pp.prod_id=dzz.prod_id and pp.act_Ewydawka<>0)=1";
                         string rodzajaso = SYS_RodzajAso_s_waga(user, g, idurzadzenia);
@@ -1953,8 +1921,7 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
         {
             try
             {
-                bool err=!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Produkty_dla_kier");
-               if(err)
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_Produkty_dla_kier"))
                 { return "Błąd"; }
                 SprawdzKurs(kurs);
                 DateTime dzien = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", CultureInfo.InvariantCulture);
@@ -1978,8 +1945,7 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
                     dolaczenie_aso_sk2 = dolaczenie_aso_sk2 + " and (select top 1 1 from S_Grupy_Produkcyjne as pp where pp.id_grprod=p.id_grprod and Grupa_w_Zam<>'' and Grupa_w_Zam in (" + gprod + "))=1";
                 }
 
-                string sc = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie");
-                if (sc.Equals("1"))
+                if (zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie").Equals("1"))
                 {
                     dolaczenie_aso_sk = dolaczenie_aso_sk + " and (select top 1 1 from Produkty_parametry as pp where pp.prod_id=p.prod_id and pp.act_Ewydawka<>0)=1";
                     dolaczenie_aso_sk2 = dolaczenie_aso_sk2 + " and (select top 1 1 from Produkty_parametry as pp where pp.prod_id=p.prod_id and pp.act_Ewydawka<>0)=1";
@@ -2032,7 +1998,6 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
                 }
 
                 pb1.dologuIU(user, g, idurzadzenia, "Wypisz_Produkty_dla_kier:tryb:"+tryb);
-                string cout = "";
 
 
 
@@ -2173,8 +2138,7 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
                 SQLText =SQLText+ " order by p.prod_numer_id";
                 string[] kolumny = { "prod_Naz_skrot" };
 
-                cout = pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, SQLText, kolumny);
-                return cout;
+                return pb1.SQL_Select_ciag_PZ_pusta(user, g,idurzadzenia, SQLText, kolumny);
 
 
 
@@ -2197,8 +2161,7 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
 
             try
             {
-                bool err=!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_zam_Kontrahenci_dla_kier");
-               if(err)
+                if (!pb1.IsTokenOkIU(user, g, idurzadzenia, "Wypisz_zam_Kontrahenci_dla_kier"))
                 { return "Błąd"; }
                 SprawdzKurs(kurs);
                 DateTime dzien = DateTime.ParseExact(dzienYYYYMMDD, "yyyy-MM-dd", CultureInfo.InvariantCulture);
@@ -2229,8 +2192,7 @@ sqlQuary=sqlQuary+" and " +zmr.Dat(user, g, idurzadzenia, dzien.Date, "Dz.DATA",
                     dolaczenie_aso_sk = dolaczenie_aso_sk + " and (select top 1 1 from produkty as p inner join S_Grupy_Produkcyjne as pp on p.prod_id=zdzz.prod_id where pp.id_grprod=p.id_grprod and Grupa_w_Zam<>'' and Grupa_w_Zam in (" + gprod + "))=1";
                     dolaczenie_aso_sk2 = dolaczenie_aso_sk2 + " and (select top 1 1 from produkty as p inner join S_Grupy_Produkcyjne as pp on p.prod_id=   dzz.prod_id where pp.id_grprod=p.id_grprod and Grupa_w_Zam<>'' and Grupa_w_Zam in (" + gprod + "))=1";
                 }
-                string sc = zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie");
-                if (sc =="1")
+                if (zms.SYS_Setup_Progr_READ_bezzm(user, g, idurzadzenia, "Pokażopcjęaktywnywydawkiandroidprzyasortymencie").Equals("1"))
                 {
                     dolaczenie_aso_sk = dolaczenie_aso_sk + " and (select top 1 1 from Produkty_parametry as pp where pp.prod_id=zDZZ.prod_id and pp.act_Ewydawka<>0)=1";
                     dolaczenie_aso_sk2 = dolaczenie_aso_sk2 + " and (select top 1 1 from Produkty_parametry as pp where pp.prod_id= DZZ.prod_id and pp.act_Ewydawka<>0)=1";
