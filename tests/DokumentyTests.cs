@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>Documents and their lines (jobs 13-21), on courses 1 and 3 and order lines of course 4.</summary>
+/// <summary>Documents and their lines, on courses 1 and 3 and order lines of course 4.</summary>
 [Collection("site")]
 public class DokumentyTests(Site site)
 {

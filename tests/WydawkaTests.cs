@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Tests;
 
-/// <summary>ws_wydawka: sessions and the listings (jobs 1-12), on course 2 of the example orders.</summary>
+/// <summary>ws_wydawka: sessions and the listings, on course 2 of the example orders.</summary>
 [Collection("site")]
 public class WydawkaTests(Site site)
 {
